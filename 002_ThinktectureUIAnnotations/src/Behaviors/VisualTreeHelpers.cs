@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Thinktecture.UIAnnotations.Behaviors
+{
+    public static class VisualTreeHelpers
+    {
+        /// <summary>
+        /// Walks parents up to the topmost visual ancestor. Returns null when the element has no
+        /// parent, or when the top is not a FrameworkElement.
+        /// </summary>
+        public static FrameworkElement GetRootElement(FrameworkElement element)
+        {
+            DependencyObject parent = VisualTreeHelper.GetParent(element);
+            DependencyObject returnValue = parent;
+
+            while (parent != null)
+            {
+                returnValue = parent;
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+
+            return returnValue as FrameworkElement;
+        }
+
+        /// <summary>
+        /// Depth-first search over the descendants only, using a stack; the element itself is never
+        /// matched. Returns the first element with that Name, or null.
+        /// </summary>
+        public static FrameworkElement FindDescendent(FrameworkElement element, String name)
+        {
+            var elements = new Stack<FrameworkElement>();
+
+            for (int n = 0; n < VisualTreeHelper.GetChildrenCount(element); n++)
+            {
+                elements.Push(VisualTreeHelper.GetChild(element, n) as FrameworkElement);
+            }
+
+            while (elements.Count > 0)
+            {
+                FrameworkElement frameworkElement = elements.Pop();
+
+                // Non-FrameworkElement children are pushed as null and skipped here.
+                if (frameworkElement != null && string.Equals(frameworkElement.Name, name))
+                {
+                    return frameworkElement;
+                }
+
+                // When frameworkElement is null, this call receives null.
+                for (int m = 0; m < VisualTreeHelper.GetChildrenCount(frameworkElement); m++)
+                {
+                    elements.Push(VisualTreeHelper.GetChild(frameworkElement, m) as FrameworkElement);
+                }
+            }
+
+            return null;
+        }
+    }
+}
