@@ -90,8 +90,7 @@ namespace Thinktecture.UIAnnotations
 						decorator._adornedElement = content;
 						decorator._container = container;
 
-						// Keeps the adorned content sized to the container, since a Canvas does
-						// not stretch its children.
+						// Lays the adorned content out again when the container is resized.
 						container.SizeChanged += decorator.OnSizeChanged;
 
 						// The content must leave the container before it can become the
@@ -445,8 +444,34 @@ namespace Thinktecture.UIAnnotations
 
 		void OnSizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			_adornedElement.Width = e.NewSize.Width;
-			_adornedElement.Height = e.NewSize.Height;
+			InvalidateArrange();
+		}
+
+		/// <summary>
+		/// Reports the content's size, so a window that sizes to its content does not collapse.
+		/// </summary>
+		protected override Size MeasureOverride(Size constraint)
+		{
+			base.MeasureOverride(constraint);
+			if (_adornedElement == null)
+				return new Size();
+
+			_adornedElement.Measure(constraint);
+			return _adornedElement.DesiredSize;
+		}
+
+		/// <summary>
+		/// Sizes the content to the decorator's own area, since a Canvas does not stretch its
+		/// children; the container's outer size would let a window that sizes to its content grow
+		/// without end.
+		/// </summary>
+		protected override Size ArrangeOverride(Size arrangeSize)
+		{
+			base.ArrangeOverride(arrangeSize);
+			if (_adornedElement != null)
+				_adornedElement.Arrange(new Rect(arrangeSize));
+
+			return arrangeSize;
 		}
 
 		#endregion

@@ -188,9 +188,9 @@ namespace Thinktecture.UIAnnotations
 
             try
             {
-                // Positions are absolute to RootVisual, so the layer tracks the element even when
-                // the element moves.
-                GeneralTransform transform = AdornedElement.TransformToVisual(Application.Current.RootVisual);
+                // Positions are relative to the decorator the layer sits on, so the layer tracks
+                // the element even when the element moves.
+                GeneralTransform transform = AdornedElement.TransformToVisual(_decorator);
 
                 Point normalizedPoint = transform.Transform(new Point(0, 0));
 

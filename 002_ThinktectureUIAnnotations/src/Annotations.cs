@@ -125,7 +125,7 @@ namespace Thinktecture.UIAnnotations
         /// GetType().Equals, so a subclass of T does not count as a T. A new adorner is only
         /// attached to the adorner layer once the element raises Loaded.
         /// </summary>
-        private static T GetOrCreateAdorner<T>(FrameworkElement adornedElement) where T : Adorner
+        internal static T GetOrCreateAdorner<T>(FrameworkElement adornedElement) where T : Adorner
         {
             System.Diagnostics.Debug.WriteLine("Request Adorner: " + typeof (T).Name);
             List<AdornerInfo> innerList = null;
@@ -830,13 +830,13 @@ namespace Thinktecture.UIAnnotations
             else if (element.GetType().Name == "DatePicker")
             {
                 // A DatePicker is matched by its exact runtime type name, so a subclass with
-                // another name is not matched. Its template parts "Watermark" and "TextBox" are
+                // another name is not matched. Its template parts "PART_Watermark" and "PART_TextBox" are
                 // looked up by name, so the template has to be applied. The watermark content is
                 // cleared as part of this lookup.
                 Control dp = element as Control;
-                var watermark = TreeHelper.FindDescendent(dp, "Watermark") as ContentControl;
+                var watermark = TreeHelper.FindDescendent(dp, "PART_Watermark") as ContentControl;
                 watermark.Content = null;
-                return TreeHelper.FindDescendent(dp, "TextBox") as TextBox;
+                return TreeHelper.FindDescendent(dp, "PART_TextBox") as TextBox;
             }
             else
                 return null;

@@ -133,11 +133,11 @@ namespace Thinktecture.UIAnnotations
         Control datePicker = element as Control;
 
         //--- hide standard watermark
-        ContentControl watermark = TreeHelper.FindDescendent(datePicker, "Watermark") as ContentControl;
+        ContentControl watermark = TreeHelper.FindDescendent(datePicker, "PART_Watermark") as ContentControl;
         // Clears the built-in watermark so it does not overlap the cue banner.
         watermark.Content = null;
 
-        return TreeHelper.FindDescendent(datePicker, "TextBox") as TextBox;
+        return TreeHelper.FindDescendent(datePicker, "PART_TextBox") as TextBox;
       }
 
       return null;

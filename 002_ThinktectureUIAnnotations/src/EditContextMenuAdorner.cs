@@ -158,7 +158,7 @@ namespace Thinktecture.UIAnnotations {
 			}
 		}
 
-		private void SetVisibility(bool visible) {
+		protected virtual void SetVisibility(bool visible) {
 			if (visible) {
 				this.Visibility = System.Windows.Visibility.Visible;
 				if (_menu != null) _menu.IsOpen = true;
@@ -178,9 +178,9 @@ namespace Thinktecture.UIAnnotations {
 				return element as System.Windows.Controls.TextBox;
 			} else if (element.GetType().Name == "DatePicker") {
 				var control = element as Control;
-				var watermark = TreeHelper.FindDescendent(control, "Watermark") as ContentControl;
+				var watermark = TreeHelper.FindDescendent(control, "PART_Watermark") as ContentControl;
 				watermark.Content = null;
-				return TreeHelper.FindDescendent(control, "TextBox") as System.Windows.Controls.TextBox;
+				return TreeHelper.FindDescendent(control, "PART_TextBox") as System.Windows.Controls.TextBox;
 			}
 			// For any other element, undo, redo, cut, copy and delete report that they cannot
 			// execute.

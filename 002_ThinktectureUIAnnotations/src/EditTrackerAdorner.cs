@@ -79,9 +79,9 @@ namespace Thinktecture.UIAnnotations
       {
         Control datePicker = element as Control;
 
-        ContentControl watermark = TreeHelper.FindDescendent(datePicker, "Watermark") as ContentControl;
+        ContentControl watermark = TreeHelper.FindDescendent(datePicker, "PART_Watermark") as ContentControl;
 
-        return TreeHelper.FindDescendent(datePicker, "TextBox") as System.Windows.Controls.TextBox;
+        return TreeHelper.FindDescendent(datePicker, "PART_TextBox") as System.Windows.Controls.TextBox;
       }
 
       return null;

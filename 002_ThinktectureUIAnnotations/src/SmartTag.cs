@@ -62,14 +62,14 @@ namespace Thinktecture.UIAnnotations
 
                 // The click is replayed after the collapse has been processed, with the saved
                 // selection restored first.
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     if (Menu != null)
                     {
                         Menu.SelectedMenuItem = selItem;
                         Menu.ForceMenuItemClick();
                     }
-                });
+                }));
             }
             else
             {

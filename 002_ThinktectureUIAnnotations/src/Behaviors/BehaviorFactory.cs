@@ -25,7 +25,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
         public static readonly DependencyProperty DetachBehaviorTypeNameProperty =
            DependencyProperty.RegisterAttached("DetachBehaviorTypeName",
                                                typeof(string),
-                                               typeof(TargetedTriggerActionFactory),
+                                               typeof(BehaviorFactory),
                                                new PropertyMetadata("", new PropertyChangedCallback(OnDetachBehaviorTypeNamePropertyChanged)));
 
         static BehaviorFactory()

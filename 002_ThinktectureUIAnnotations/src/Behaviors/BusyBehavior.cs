@@ -53,8 +53,9 @@ namespace Thinktecture.UIAnnotations.Behaviors {
       }
       // && binds tighter than ||, so any UserControl passes even when it is not a ContentControl.
       if (element != null && element is ContentControl || element is UserControl) {
-        for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++) {
-          var c = VisualTreeHelper.GetChild(element, i);
+        // The window's or user control's content; the template's Border is not searched.
+        var c = (element as ContentControl).Content as DependencyObject;
+        if (c != null) {
           // A child named "ContentRoot" is preferred over the direct child.
           var named = (c as FrameworkElement).FindName("ContentRoot");
           if (named != null) c = named as DependencyObject;
@@ -179,7 +180,7 @@ namespace Thinktecture.UIAnnotations.Behaviors {
         }
       }
       if (element != null && element is ContentControl) {
-        return VisualTreeHelpers.FindDescendent(element, "busyIndicator") as BusyIndicator;
+        return TreeHelper.FindDescendent(element, "busyIndicator") as BusyIndicator;
       }
       return null;
     }

@@ -64,21 +64,21 @@ namespace Thinktecture.UIAnnotations.Behaviors
                     invokeProv.Invoke();
                     
                     // The window is closed even if the button's own handler already closed it.
-                    CloseWindow();
+                    CloseWindow(this.AssociatedObject, false);
                 }
             }
         }
 
         /// <summary>
-        /// Will set the DialogResult to false - if exist - and closes the dialog/window
+        /// Will set the DialogResult - if exist - and closes the dialog/window
         /// </summary>
-        private void CloseWindow()
+        internal static void CloseWindow(DependencyObject element, bool dialogResult)
         {
             bool result = false;
 
             // The ancestor is matched by type name, so this works without a compile-time reference
-            // to ChildWindow.
-            DependencyObject window = TreeHelper.FindAncestor("ChildWindow", this.AssociatedObject);
+            // to ChildWindow; a plain WPF Window is found as "Window".
+            DependencyObject window = TreeHelper.FindAncestor("ChildWindow", element) ?? TreeHelper.FindAncestor("Window", element);
             if (window != null)
             {
                 PropertyInfo propertyInfo = window.GetType().GetProperty("DialogResult");
@@ -88,7 +88,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
                     {
                         // Setting DialogResult on a ChildWindow also closes it, so Close is called
                         // only when this fails.
-                        propertyInfo.SetValue(window, false, new object[] { });
+                        propertyInfo.SetValue(window, dialogResult, new object[] { });
                         result = true;
                     }
                     catch  // It should not throw at all, but who knows?

@@ -34,7 +34,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            FrameworkElement rootElement = VisualTreeHelpers.GetRootElement(AssociatedObject);
+            FrameworkElement rootElement = TreeHelper.GetRootElement(AssociatedObject);
 
             if (rootElement != null && ButtonType != ButtonType.None)
             {

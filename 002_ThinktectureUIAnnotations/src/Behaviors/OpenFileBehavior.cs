@@ -27,7 +27,8 @@ namespace Thinktecture.UIAnnotations.Behaviors
 
         protected override void Invoke(object parameter)
         {
-            var dialog = new OpenFileDialog();
+            var dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Title = this.DialogTitle;
             // Filter uses the "Description|*.ext" format, for example the default "All Files|*.*".
             dialog.Filter = this.Filter;
 
@@ -45,7 +46,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
                     textBox = (Target as TextBox);
 
                 if (textBox != null)
-                    textBox.Text = dialog.File.Name;
+                    textBox.Text = dialog.SafeFileName;
             }
         }
 

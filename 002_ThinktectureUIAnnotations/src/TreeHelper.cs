@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 
-namespace Thinktecture.UIAnnotations.Behaviors
+namespace Thinktecture.UIAnnotations
 {
-    public static class VisualTreeHelpers
+    public static class TreeHelper
     {
         /// <summary>
         /// Walks parents up to the topmost visual ancestor. Returns null when the element has no
@@ -48,14 +48,43 @@ namespace Thinktecture.UIAnnotations.Behaviors
                     return frameworkElement;
                 }
 
-                // When frameworkElement is null, this call receives null.
-                for (int m = 0; m < VisualTreeHelper.GetChildrenCount(frameworkElement); m++)
+                // Non-FrameworkElement children, such as the line visuals of a TextBox, have no
+                // children to search.
+                for (int m = 0; frameworkElement != null && m < VisualTreeHelper.GetChildrenCount(frameworkElement); m++)
                 {
                     elements.Push(VisualTreeHelper.GetChild(frameworkElement, m) as FrameworkElement);
                 }
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Returns the nearest visual, or else logical, ancestor whose type or one of its base
+        /// types has the given name, so that a ChildWindow subclass is found as "ChildWindow".
+        /// </summary>
+        public static DependencyObject FindAncestor(string typeName, DependencyObject element)
+        {
+            DependencyObject parent = GetParent(element);
+
+            while (parent != null)
+            {
+                for (Type type = parent.GetType(); type != null; type = type.BaseType)
+                {
+                    if (type.Name == typeName)
+                        return parent;
+                }
+
+                parent = GetParent(parent);
+            }
+
+            return null;
+        }
+
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            DependencyObject parent = element is Visual ? VisualTreeHelper.GetParent(element) : null;
+            return parent ?? LogicalTreeHelper.GetParent(element);
         }
     }
 }
