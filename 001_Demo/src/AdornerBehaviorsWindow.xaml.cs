@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Thinktecture.UIAnnotations;
+using MenuItem = Thinktecture.UIAnnotations.MenuItem;
 
 namespace Demo
 {

@@ -23,6 +23,7 @@ namespace Demo
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
+			AssignBehaviors();
 		}
 
 

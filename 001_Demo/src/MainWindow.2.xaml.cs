@@ -10,12 +10,6 @@ namespace Demo
   /// </summary>
   public partial class MainWindow : Window
   {
-    public MainWindow()
-    {
-      InitializeComponent();
-    }
-
-
     private void openAnnotationsButton_Click(object sender, RoutedEventArgs e)
     {
       UIAnnotationsWindow win = new UIAnnotationsWindow();

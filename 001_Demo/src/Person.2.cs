@@ -9,8 +9,7 @@ namespace Demo
   /// <summary>
   /// Display, validation and format attributes come from PersonMetadata, not from this class.
   /// </summary>
-  [MetadataType(typeof(PersonMetadata))]
-  public class Person : INotifyPropertyChanged, IDataErrorInfo
+  public partial class Person : INotifyPropertyChanged, IDataErrorInfo
   {
     private int _id;
     public int Id
@@ -121,9 +120,9 @@ namespace Demo
           if (Department == null) error += Properties.Resources.PersonValidationDepartmentMandatory + System.Environment.NewLine;
         }
 
-        // Drops the trailing NewLine ("\r\n", two characters). For example, two failures give
-        // "A\r\nB".
-        if (error.Length > 0) error = error.Substring(0, error.Length - 2);
+        // Drops the trailing NewLine, whatever its length. For example, two failures give
+        // "A" + NewLine + "B".
+        if (error.Length > 0) error = error.Substring(0, error.Length - System.Environment.NewLine.Length);
         return error;
       }
     }

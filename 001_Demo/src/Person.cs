@@ -14,57 +14,8 @@ namespace Demo
 	/// </summary>
 	[UIMetadataType(typeof(PersonUIMetadata))]
 	[MetadataType(typeof(PersonMetadata))]
-	public class Person
+	public partial class Person
 	{
-		public int Id
-		{
-			get;
-			set;
-		}
-
-		public String Name
-		{
-			get;
-			set;
-		}
-
-		public DateTimeOffset? Birthday
-		{
-			get;
-			set;
-		}
-
-		public Department Department
-		{
-			get;
-			set;
-		}
-
-		public BitmapSource Image
-		{
-			get;
-			set;
-		}
-
-	}
-
-
-	/// <summary>
-	/// These fields exist only to carry attributes, and their values are never read. Only Name and
-	/// Department are required; Id, Birthday and Image have no rule.
-	/// </summary>
-	public class PersonMetadata
-	{
-		/// <summary>
-		/// The message is looked up by name in Resources, so renaming the resource entry breaks the
-		/// lookup.
-		/// </summary>
-		[Required(ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonValidationNameMandatory")]
-		public String Name;
-
-
-		[Required(ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonValidationDepartmentMandatory")]
-		public Department Department;
 	}
 
 
@@ -76,15 +27,15 @@ namespace Demo
 		/// </summary>
 		[DataType(DataType.Text)]
 		[UIHint("TEXTBOX")]
-		[UIAttribute("UIAttribute_DefaultStatusText", ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonDefaultStatusText")]
-		[Display(ResourceType = typeof(Resources), Name = "PersonIdLabel", Description = "PersonIdDescription")]
+		[UIAttribute("UIAttribute_DefaultStatusText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonDefaultStatusText")]
+		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonIdLabel", Description = "PersonIdDescription")]
 		public String Id;
 
 
 		[DataType(DataType.Text)]
 		[UIHint("TEXTBOX")]
-		[Display(ResourceType = typeof(Resources), Name = "PersonNameLabel", Description = "PersonNameDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonNameNullDisplayText")]
+		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonNameLabel", Description = "PersonNameDescription")]
+		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonNameNullDisplayText")]
 		public String Name;
 
 
@@ -94,15 +45,15 @@ namespace Demo
 		/// </summary>
 		[DataType(DataType.Date)]
 		[UIHint("DATEPICKER")]
-		[Display(ResourceType = typeof(Resources), Name = "PersonBirthdayLabel", Description = "PersonBirthdayDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonBirthdayNullDisplayText")]
+		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonBirthdayLabel", Description = "PersonBirthdayDescription")]
+		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonBirthdayNullDisplayText")]
 		public DateTimeOffset? Birthday;
 
 
 		[DataType(DataType.Text)]
 		[UIHint("COMBOBOX")]
-		[Display(ResourceType = typeof(Resources), Name = "PersonDepartmentLabel", Description = "PersonDepartmentDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Resources), ErrorMessageResourceName = "PersonDepartmentNullDisplayText")]
+		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonDepartmentLabel", Description = "PersonDepartmentDescription")]
+		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonDepartmentNullDisplayText")]
 		public Department Department;
 
 
@@ -112,10 +63,10 @@ namespace Demo
 		/// </summary>
 		[DataType(DataType.ImageUrl)]
 		[UIHint("IMAGE")]
-		[Display(ResourceType = typeof(Resources), Name = "PersonImageLabel", Description = "PersonImageDescription")]
-		[UIAttribute("UIAttribute_NullText", ResourceType = typeof(Resources), ResourceName = "PersonSelectImageText")]
-		[UIAttribute("UIAttribute_DialogText", ResourceType = typeof(Resources), ResourceName = "PersonSelectImageDialogText")]
-		[UIAttribute("UIAttribute_Filter", ResourceType = typeof(Resources), ResourceName = "PersonSelectImageDialogFilter")]
+		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonImageLabel", Description = "PersonImageDescription")]
+		[UIAttribute("UIAttribute_NullText", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageText")]
+		[UIAttribute("UIAttribute_DialogText", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageDialogText")]
+		[UIAttribute("UIAttribute_Filter", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageDialogFilter")]
 		public BitmapSource Image;
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 
 using Thinktecture.UIAnnotations;
@@ -70,6 +71,14 @@ namespace Demo
 
 			if (dialog.ShowDialog().Value == true)
 			{
+				var image = _currentPerson.Image as BitmapSource;
+				if (image != null)
+				{
+					var encoder = new PngBitmapEncoder();
+					encoder.Frames.Add(BitmapFrame.Create(image));
+					using (var stream = System.IO.File.Create(dialog.FileName))
+						encoder.Save(stream);
+				}
 			}
 		}
 	}

@@ -884,17 +884,6 @@ namespace Thinktecture.UIAnnotations
         }
 
         /// <summary>
-        /// Detaches only the focus handlers. The control's weak entry stays in _descriptionControls
-        /// until its container is unloaded.
-        /// </summary>
-        private void OnShowDescriptionControlsUnloaded(object sender, RoutedEventArgs e)
-        {
-            Control control = sender as Control;
-            control.GotFocus -= Current.OnShowDescriptionGotFocus;
-            control.LostFocus -= Current.OnShowDescriptionLostFocus;
-        }
-
-        /// <summary>
         /// Registers the container, hooks focus handlers on its eligible descendants, and shows the
         /// default text on every registered label.
         /// </summary>
@@ -929,7 +918,9 @@ namespace Thinktecture.UIAnnotations
         /// <summary>
         /// Recursively hooks GotFocus and LostFocus on descendant controls that are tab stops or
         /// DatePickers, are enabled, and have a bound property with a data item. Controls are held
-        /// weakly for each container.
+        /// weakly for each container. The handlers stay when a control alone is unloaded, as the
+        /// content that an AdornerDecorator wraps is unloaded and loaded again; they are removed
+        /// when the container is unloaded.
         /// </summary>
         public void AddFocusHandlerToChilds(FrameworkElement container, DependencyObject o)
         {
@@ -948,7 +939,6 @@ namespace Thinktecture.UIAnnotations
                         _descriptionControls[container].Add(new WeakReference(control));
                         control.GotFocus += Current.OnShowDescriptionGotFocus;
                         control.LostFocus += Current.OnShowDescriptionLostFocus;
-                        control.Unloaded += Current.OnShowDescriptionControlsUnloaded;
                     }
 
                     if (child != null)

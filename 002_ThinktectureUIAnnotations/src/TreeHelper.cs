@@ -60,12 +60,13 @@ namespace Thinktecture.UIAnnotations
         }
 
         /// <summary>
-        /// Returns the nearest visual, or else logical, ancestor whose type or one of its base
-        /// types has the given name, so that a ChildWindow subclass is found as "ChildWindow".
+        /// Returns the element itself or its nearest visual, or else logical, ancestor whose type
+        /// or one of its base types has the given name, so that a ChildWindow subclass is found as
+        /// "ChildWindow", also by a behavior attached to the window itself.
         /// </summary>
         public static DependencyObject FindAncestor(string typeName, DependencyObject element)
         {
-            DependencyObject parent = GetParent(element);
+            DependencyObject parent = element;
 
             while (parent != null)
             {
