@@ -58,7 +58,8 @@ namespace Thinktecture.UIAnnotations {
 
 			this.AdornedElement.GotFocus += OnElementGotFocus;
 			this.AdornedElement.LostFocus += OnElementLostFocus;
-			this.AdornedElement.MouseRightButtonDown += OnElementMouseRightButtonDown;
+			// The preview event, as a WPF text box marks the mouse-down handled before it bubbles.
+			this.AdornedElement.PreviewMouseRightButtonDown += OnElementMouseRightButtonDown;
 
 			this.UndoCommand = new DelegateCommand(CanExecuteUndoCommand, ExecuteUndoCommand);
 			this.RedoCommand = new DelegateCommand(CanExecuteRedoCommand, ExecuteRedoCommand);
@@ -113,7 +114,8 @@ namespace Thinktecture.UIAnnotations {
 
 		private void OnElementMouseRightButtonDown(object sender, MouseButtonEventArgs e) {
 			_opening = true;
-			// Marking the event handled stops the default Silverlight context menu from appearing.
+			// Marking the event handled keeps the element from acting on the right-click; the text
+			// box's own menu is switched off where the text box is found.
 			e.Handled = true;
 			_isOpen = true;
 			var p = e.GetPosition(this.AdornedElement);
@@ -139,6 +141,10 @@ namespace Thinktecture.UIAnnotations {
 					// reused and any other Tag value is replaced.
 					if (!(_textBox.Tag is UndoContainer))
 						_textBox.Tag = new UndoContainer();
+					// Handling the right-click does not stop WPF's own text box menu, which a local
+					// null ContextMenu does.
+					if (_menu != null)
+						_textBox.ContextMenu = null;
 				}
 			}
 		}
@@ -200,13 +206,15 @@ namespace Thinktecture.UIAnnotations {
 			if (this.AdornedElement != null) {
 				this.AdornedElement.GotFocus -= OnElementGotFocus;
 				this.AdornedElement.LostFocus -= OnElementLostFocus;
-				this.AdornedElement.MouseRightButtonDown -= OnElementMouseRightButtonDown;
+				this.AdornedElement.PreviewMouseRightButtonDown -= OnElementMouseRightButtonDown;
 				this.AdornedElement.KeyDown -= OnKeyDown;
 			}
 
 			if (_textBox != null) {
 				_textBox.KeyDown -= OnTextBoxKeyDown;
 				_textBox.Tag = null;
+				if (_menu != null)
+					_textBox.ClearValue(FrameworkElement.ContextMenuProperty);
 			}
 			_textBox = null;
 			_menu = null;
