@@ -24,10 +24,9 @@ namespace Thinktecture.UIAnnotations
         {
             AdornedElement = adornedElement;
 
-            // Every adorner follows its element, also those that never call UpdateSize themselves.
+            // Every adorner follows its element after each layout pass, which a resize of the
+            // element also brings, so also those that never call UpdateSize themselves are placed.
             LayoutUpdated += OnLayoutUpdated;
-            if (AdornedElement is FrameworkElement)
-                ((FrameworkElement)AdornedElement).SizeChanged += OnAdornedElementSizeChanged;
         }
 
         public UIElement AdornedElement { get; private set; }
@@ -60,11 +59,6 @@ namespace Thinktecture.UIAnnotations
         }
 
         private void OnLayoutUpdated(object sender, EventArgs e)
-        {
-            UpdateSize();
-        }
-
-        private void OnAdornedElementSizeChanged(object sender, SizeChangedEventArgs e)
         {
             UpdateSize();
         }
@@ -120,9 +114,6 @@ namespace Thinktecture.UIAnnotations
         public virtual void Detach()
         {
             LayoutUpdated -= OnLayoutUpdated;
-            if (AdornedElement is FrameworkElement)
-                ((FrameworkElement)AdornedElement).SizeChanged -= OnAdornedElementSizeChanged;
-
             AdornedElement = null;
         }
 
