@@ -122,8 +122,10 @@ namespace Thinktecture.UIAnnotations
 
         /// <summary>
         /// Keeps at most one adorner of each exact type per element. The type check is
-        /// GetType().Equals, so a subclass of T does not count as a T. A new adorner is only
-        /// attached to the adorner layer once the element raises Loaded.
+        /// GetType().Equals, so a subclass of T does not count as a T. A disposed adorner is
+        /// detached and never handed back; a new one takes its place. A new adorner is attached to
+        /// the adorner layer once the element raises Loaded, or, when the element is already
+        /// loaded, once the current dispatcher operation is done.
         /// </summary>
         internal static T GetOrCreateAdorner<T>(FrameworkElement adornedElement) where T : Adorner
         {
@@ -147,7 +149,7 @@ namespace Thinktecture.UIAnnotations
             {
                 Adorner existingAdorner = adornerInfo.Adorner.Target as Adorner;
                 // An exact runtime type comparison, not "is T".
-                if (existingAdorner.GetType().Equals(typeof (T)))
+                if (existingAdorner.AdornedElement != null && existingAdorner.GetType().Equals(typeof (T)))
                 {
                     System.Diagnostics.Debug.WriteLine("Found existing Adorner: " + typeof (T).Name);
                     return (T) existingAdorner;
@@ -165,8 +167,12 @@ namespace Thinktecture.UIAnnotations
             innerList.Add(ainfo);
 
             // One subscription is added for each adorner created, so the handler can run more than
-            // once for the same element.
-            adornedElement.Loaded += OnAdornedElementLoaded;
+            // once for the same element. A loaded element raises no Loaded again, and a layer made
+            // inside a Loaded handler would hide the content from the tree walks of that event.
+            if (adornedElement.IsLoaded)
+                adornedElement.Dispatcher.BeginInvoke(new Action(() => OnAdornedElementLoaded(adornedElement, null)));
+            else
+                adornedElement.Loaded += OnAdornedElementLoaded;
 
             return (T) adorner;
         }
@@ -179,8 +185,8 @@ namespace Thinktecture.UIAnnotations
         {
             System.Diagnostics.Debug.WriteLine("OnAdornedElementLoaded");
             FrameworkElement adornedElement = sender as FrameworkElement;
-            // Detached first, so each subscription runs only once. Adorners created after this
-            // load add a fresh subscription.
+            // Detached first, so each subscription runs only once. Adorners created while the
+            // element is loaded come here through the dispatcher instead.
             adornedElement.Loaded -= OnAdornedElementLoaded;
             var list = _adorners[GetAdornedElementFromCache(adornedElement)];
 
@@ -191,10 +197,11 @@ namespace Thinktecture.UIAnnotations
             foreach (AdornerInfo adornerInfo in list)
             {
                 // This flag stops an adorner from being added to the layer twice when several
-                // Loaded subscriptions fire for the same element.
-                if (!adornerInfo.IsAttached)
+                // Loaded subscriptions fire for the same element; one disposed before it was
+                // attached is detached and stays out.
+                curAdorner = adornerInfo.Adorner.Target as Adorner;
+                if (!adornerInfo.IsAttached && curAdorner.AdornedElement != null)
                 {
-                    curAdorner = adornerInfo.Adorner.Target as Adorner;
                     al.Add(curAdorner);
                     System.Diagnostics.Debug.WriteLine("OnAdornedElementLoaded: Adorner attached: " + curAdorner.GetType().Name);
                     adornerInfo.IsAttached = true;

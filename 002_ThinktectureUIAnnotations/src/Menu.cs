@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace Thinktecture.UIAnnotations
 {
@@ -45,9 +46,15 @@ namespace Thinktecture.UIAnnotations
             ((Menu)sender).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// A SmartTag's button captures the mouse on mouse-down, so the menu inside it leaves while
+        /// the pointer stays on the item; that leave keeps the item for the button's click.
+        /// </summary>
         private void OnMouseLeave(object sender, MouseEventArgs e)
         {
-            SelectedMenuItem = null;
+            var captured = e.MouseDevice.Captured as Visual;
+            if (captured == null || !IsDescendantOf(captured))
+                SelectedMenuItem = null;
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)
