@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -126,7 +127,8 @@ namespace Thinktecture.UIAnnotations
         {
             this.Children.Remove(layer);
 
-            if (this.Children.Count == 0)
+            // The adorned content stays a child, so only the layers are counted.
+            if (!this.Children.OfType<AdornerLayer>().Any())
             {
                 Dispose();
             }
@@ -204,7 +206,12 @@ namespace Thinktecture.UIAnnotations
 				if (windowRoot != null)
 				{
 					_openState = FindState(windowRoot, "WindowStates", "Open");
-					_openState.Storyboard.Completed += OnPopupOpenStoryboardCompleted;
+					if (_openState != null && _openState.Storyboard != null)
+						_openState.Storyboard.Completed += OnPopupOpenStoryboardCompleted;
+					else
+						// Without an open animation nothing finishes this popup, so the next one may
+						// be prepared.
+						_isPreparingPopUp = false;
 				}
 			}
 		}
@@ -273,11 +280,15 @@ namespace Thinktecture.UIAnnotations
 
 		#region Dispose
 		/// <summary>
-		/// Disposes every layer, resets all shared static state, and also disposes any other
-		/// prepared decorator, so the next popup starts fresh.
+		/// Disposes every layer, moves the content back into the container, resets all shared
+		/// static state, and also disposes any other prepared decorator, so the next popup starts
+		/// fresh.
 		/// </summary>
 		private void DisposeCore()
 		{
+			// The layers disposed below then do not call back into RemoveLayer.
+			_isDisposing = true;
+
 			if (_container != null)
 				_container.SizeChanged -= OnSizeChanged;
 
@@ -300,6 +311,12 @@ namespace Thinktecture.UIAnnotations
 				this.Children.Remove(layer);
 			});
 
+			// The decorator leaves the tree; a popup's window is moved out of its root grid.
+			if (_adornedElement != null && GetContent(_container) == this)
+			{
+				this.Children.Remove(_adornedElement);
+				SetContent(_container, _adornedElement);
+			}
 
             if (_container != null)
                 _container.SizeChanged -= OnSizeChanged;

@@ -16,20 +16,14 @@ namespace Thinktecture.UIAnnotations
         internal AdornerDecorator _decorator;
 
         /// <summary>
-        /// Static, so one list is shared by every layer; Dispose on any single layer clears it for
-        /// all of them.
+        /// The elements this layer hooked, so Dispose can unhook each of them.
         /// </summary>
-        private static List<FrameworkElement> _adornedElements;
+        private readonly List<FrameworkElement> _adornedElements = new List<FrameworkElement>();
 
         private FrameworkElement AdornedElement
         {
             get;
             set;
-        }
-
-        static AdornerLayer()
-        {
-            _adornedElements = new List<FrameworkElement>();
         }
 
         internal bool _isDisposing = false;
@@ -225,7 +219,7 @@ namespace Thinktecture.UIAnnotations
 
             // With no decorator above, a decorator is created around the top container. A popup
             // decorator finishes asynchronously, so the layer hooks DecoratorCreated.
-            if ((parent == null && oldParent is UserControl) || oldParent is ContentControl || oldParent is Popup)
+            if ((parent == null && (oldParent is UserControl || oldParent is ContentControl)) || oldParent is Popup)
             {
                 parent = AdornerDecorator.CreateDecorator(oldParent as FrameworkElement, layer);
 

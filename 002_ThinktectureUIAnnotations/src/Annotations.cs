@@ -919,6 +919,8 @@ namespace Thinktecture.UIAnnotations
             {
                 container.Unloaded -= Current.OnShowDescriptionWindowUnloaded;
                 UnloadDescriptionTracker(container);
+                // Tracking starts again when the container is loaded again.
+                container.Loaded += Current.OnShowDescriptionWindowLoaded;
             }
         }
 

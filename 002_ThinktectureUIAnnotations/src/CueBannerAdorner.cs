@@ -134,8 +134,10 @@ namespace Thinktecture.UIAnnotations
 
         //--- hide standard watermark
         ContentControl watermark = TreeHelper.FindDescendent(datePicker, "PART_Watermark") as ContentControl;
-        // Clears the built-in watermark so it does not overlap the cue banner.
-        watermark.Content = null;
+        // Clears the built-in watermark, where the template has one, so it does not overlap the
+        // cue banner.
+        if (watermark != null)
+          watermark.Content = null;
 
         return TreeHelper.FindDescendent(datePicker, "PART_TextBox") as TextBox;
       }

@@ -127,9 +127,9 @@ namespace Thinktecture.UIAnnotations {
 		}
 
 		private void OnAdornerLayoutUpdated(object sender, EventArgs e) {
-			// While opening, focus is requested again on every layout pass until the element's
-			// LostFocus clears _opening.
-			if (_opening) this.Focus();
+			// While opening, focus is requested again on every layout pass until the adorner has
+			// it; by then the element's LostFocus, if the element had the focus, was swallowed.
+			if (_opening && this.Focus()) _opening = false;
 			// The lookup is done at layout time so the adorned element's visual tree already
 			// exists.
 			if (!_hasTextBox && this.AdornedElement is FrameworkElement) {
@@ -185,11 +185,12 @@ namespace Thinktecture.UIAnnotations {
 			} else if (element.GetType().Name == "DatePicker") {
 				var control = element as Control;
 				var watermark = TreeHelper.FindDescendent(control, "PART_Watermark") as ContentControl;
-				watermark.Content = null;
+				if (watermark != null)
+					watermark.Content = null;
 				return TreeHelper.FindDescendent(control, "PART_TextBox") as System.Windows.Controls.TextBox;
 			}
-			// For any other element, undo, redo, cut, copy and delete report that they cannot
-			// execute.
+			// For any other element, undo, redo, cut, copy, paste and delete report that they
+			// cannot execute.
 			return null;
 		}
 
@@ -340,8 +341,7 @@ namespace Thinktecture.UIAnnotations {
 		}
 
 		private bool CanExecutePasteCommand(object parameter) {
-			// Depends only on the clipboard, not on whether a TextBox was found.
-			return System.Windows.Clipboard.ContainsText();
+			return _textBox != null && System.Windows.Clipboard.ContainsText();
 		}
 
 		private void ExecutePasteCommand(object parameter) {

@@ -28,6 +28,9 @@ namespace Thinktecture.UIAnnotations.Behaviors {
 
     protected override void OnAttached() {
       base.OnAttached();
+      // IsBusy set before the behavior had an element is applied now.
+      if (IsBusy)
+        AttachBusyIndicator(AssociatedObject, IsBusy);
     }
 
     protected override void OnDetaching() {
@@ -132,7 +135,8 @@ namespace Thinktecture.UIAnnotations.Behaviors {
         indicator.IsBusy = IsBusy;
 
         fe = indicator.Parent as FrameworkElement;
-        var border = fe.FindName("overlayBorder") as Border;
+        // A name set in code is in no name scope, so the border is looked up in the tree.
+        var border = TreeHelper.FindDescendent(fe, "overlayBorder") as Border;
         DoubleAnimation anim = new DoubleAnimation() {
           Duration = new TimeSpan(0, 0, 0, 1),
           To = 1
@@ -195,7 +199,7 @@ namespace Thinktecture.UIAnnotations.Behaviors {
     }
 
     void OnIsBusyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-      if (!_busyStateChanging) {
+      if (!_busyStateChanging && AssociatedObject != null) {
         if ((bool)e.NewValue)
           AttachBusyIndicator(AssociatedObject, IsBusy);
         else

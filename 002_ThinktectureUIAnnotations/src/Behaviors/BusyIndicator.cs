@@ -118,7 +118,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
         private void OnIndicatorTypeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             IndicatorType type = (IndicatorType)e.NewValue;
-            // Custom loads nothing here; a custom look only comes from IndicatorTemplate.
+            // Custom puts IndicatorTemplate back, if one is set.
             // Switching back to Wheel or Dots replaces any custom template that was set.
             if (type == IndicatorType.Wheel)
             {
@@ -131,6 +131,10 @@ namespace Thinktecture.UIAnnotations.Behaviors
                 var dict = new ResourceDictionary();
                 dict.Source = new Uri("/Thinktecture.UIAnnotations.SL;component/Themes/generic.xaml", UriKind.Relative);
                 this.Template = (ControlTemplate)dict["IndicatorDotsTemplate"];
+            }
+            else if (type == IndicatorType.Custom && IndicatorTemplate != null)
+            {
+                this.Template = IndicatorTemplate;
             }
         }
 

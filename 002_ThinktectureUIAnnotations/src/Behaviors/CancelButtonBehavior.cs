@@ -59,9 +59,10 @@ namespace Thinktecture.UIAnnotations.Behaviors
                     var peerBtn = new ButtonAutomationPeer(btnTarget);
                     // Invoking through the automation peer raises the button's Click and runs its
                     // Command as a real click would. For a Button the Invoke pattern is always
-                    // present.
+                    // present; a disabled button refuses it, as it takes no click.
                     var invokeProv = peerBtn.GetPattern(PatternInterface.Invoke) as IInvokeProvider;
-                    invokeProv.Invoke();
+                    if (btnTarget.IsEnabled)
+                        invokeProv.Invoke();
                     
                     // The window is closed even if the button's own handler already closed it.
                     CloseWindow(this.AssociatedObject, false);

@@ -35,7 +35,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		public static readonly DependencyProperty CommandParameterProperty =
 			DependencyProperty.Register(
 				"CommandParameter", typeof(object), typeof(CommandBehavior),
-				new PropertyMetadata(null));
+				new PropertyMetadata(null, OnCommandParameterPropertyChanged));
 
 		/// <summary>
 		/// The dependency property of the PropertyName.
@@ -105,6 +105,10 @@ namespace Thinktecture.UIAnnotations.Behaviors
 						_eventName = ((System.Windows.Interactivity.EventTrigger)trigger).EventName;
 				}
 			}
+
+			// A Command set before the event name was known is wired now.
+			if (Command != null)
+				OnCommandChanged(this, new DependencyPropertyChangedEventArgs(CommandProperty, Command, Command));
 		}
 
 		/// <summary>
@@ -113,7 +117,8 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		protected override void OnDetaching()
 		{
 			// Runs while AssociatedObject is still set, so the handler can be taken off the
-			// element.
+			// element. OnAttached subscribes the command again.
+			if (Command != null) Command.CanExecuteChanged -= OnCanExecuteChanged;
 			RemoveHandler(AssociatedObject, _commandData);
 			base.OnDetaching();
 		}
@@ -167,7 +172,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			// Nothing is removed if no handler was created or the delegate has already been
 			// collected.
-			if (element != null && !string.IsNullOrEmpty(elementData.EventName) &&
+			if (element != null && elementData != null && !string.IsNullOrEmpty(elementData.EventName) &&
 				elementData.Handler != null && elementData.Handler.IsAlive)
 			{
 				EventInfo eventInfo = element.GetType().GetEvent(elementData.EventName);
@@ -224,10 +229,19 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			ICommand newCommand = e.NewValue as ICommand;
 			ICommand oldCommand = e.OldValue as ICommand;
 			if (oldCommand != null) oldCommand.CanExecuteChanged -= OnCanExecuteChanged;
-			if (newCommand == null) return;
+			if (newCommand == null)
+			{
+				// Without a command the event runs nothing.
+				if (_commandData != null)
+				{
+					RemoveHandler(AssociatedObject, _commandData);
+					_commandData.Command = null;
+				}
+				return;
+			}
 			newCommand.CanExecuteChanged += OnCanExecuteChanged;
 			// Before OnAttached has read the event name, only CanExecuteChanged is subscribed. The
-			// command is not stored and no handler is created.
+			// command is not stored and no handler is created; OnAttached does both.
 			if (string.IsNullOrEmpty(_eventName)) return;
 
 			GetElementData();
@@ -260,6 +274,19 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			{
 				SetValue(CommandParameterProperty, value);
 			}
+		}
+
+		private static void OnCommandParameterPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			(d as CommandBehavior).OnCommandParameterChanged(d, e);
+		}
+
+		private void OnCommandParameterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			GetElementData();
+			_commandData.CommandParameter = e.NewValue;
+			UpdateCanExecute();
+			CreateHandler(AssociatedObject, _commandData);
 		}
 		#endregion //CommandParameter
 
@@ -448,7 +475,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			else if (elementData.CommandAction == CommandAction.Hide && target != null)
 				target.Visibility = retVal ? Visibility.Visible : Visibility.Collapsed;
 
-			if (string.IsNullOrEmpty(elementData.PropertyName)) return;
+			if (string.IsNullOrEmpty(elementData.PropertyName) || target == null) return;
 
 			// Only a public property on the runtime type is found. An unknown name is ignored.
 			PropertyInfo propertyInfo = target.GetType().GetProperty(elementData.PropertyName);
@@ -509,12 +536,12 @@ namespace Thinktecture.UIAnnotations.Behaviors
 					Type converterType = Type.GetType(attribute.ConverterTypeName);
 					if (converterType != null)
 					{
-						TypeConverter typeConverter = Activator.CreateInstance<TypeConverter>();
+						TypeConverter typeConverter = Activator.CreateInstance(converterType) as TypeConverter;
 						if (typeConverter != null)
 						{
 							try
 							{
-								object result = typeConverter.ConvertTo(propertyValue, targetType);
+								object result = typeConverter.ConvertFrom(propertyValue);
 								return result;
 							}
 							catch
@@ -661,7 +688,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 				if (value is Brush)
 				{
 					Brush brush = (Brush)value;
-					if (value is string)
+					if (targetType == typeof(string))
 					{
 						return brush.ToString();
 					}

@@ -58,7 +58,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
         private void OnCueBannerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             if (AssociatedObject != null)
-                AssociatedObject.SetValue(Annotations.CueBannerTextProperty, e.NewValue.ToString());
+                AssociatedObject.SetValue(Annotations.CueBannerTextProperty, e.NewValue as string);
         }
     }
 }

@@ -77,11 +77,13 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			if (e.Key == Key.Enter && TargetObject != null && TargetObject is Button)
 			{
 				Button targetButton = TargetObject as Button;
-				// Invoking through the automation peer raises Click as a real click would.
+				// Invoking through the automation peer raises Click as a real click would; a
+				// disabled button refuses it, as it takes no click.
 				ButtonAutomationPeer peer = new ButtonAutomationPeer(targetButton);
 				IInvokeProvider invokeProvider =
 					peer.GetPattern(PatternInterface.Invoke) as IInvokeProvider;
-				invokeProvider.Invoke();
+				if (targetButton.IsEnabled)
+					invokeProvider.Invoke();
 			}
 		}
 		#region implemented abstract members of System.Windows.Interactivity.TriggerAction

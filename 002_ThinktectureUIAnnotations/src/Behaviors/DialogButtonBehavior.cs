@@ -34,6 +34,9 @@ namespace Thinktecture.UIAnnotations.Behaviors
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Wired once; the triggers stay when the button is loaded again.
+            AssociatedObject.Loaded -= OnLoaded;
+
             FrameworkElement rootElement = TreeHelper.GetRootElement(AssociatedObject);
 
             if (rootElement != null && ButtonType != ButtonType.None)

@@ -68,6 +68,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
             // display stops working for this element.
             if (AssociatedObject != null)
             {
+                AssociatedObject.Loaded -= OnAssociatedObjectLoaded;
                 AssociatedObject.SetValue(Annotations.DescriptionDisplayControlProperty, null);
                 AssociatedObject.SetValue(Annotations.DescriptionDefaultTextProperty, string.Empty);
             }
