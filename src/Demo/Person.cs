@@ -1,72 +1,131 @@
 using System;
-using System.ComponentModel.DataAnnotations;
-using Demo.Properties;
-using System.Windows.Media.Imaging;
 using System.ComponentModel;
-using Thinktecture.UIAnnotations;
+using System.ComponentModel.DataAnnotations;
+using System.Windows.Media;
 
 
 namespace Demo
 {
-	/// <summary>
-	/// Form texts and validation live in two separate classes. Their member names must match
-	/// Person's properties for the annotations to apply.
-	/// </summary>
-	[UIMetadataType(typeof(PersonUIMetadata))]
-	[MetadataType(typeof(PersonMetadata))]
-	public partial class Person
-	{
-	}
+  /// <summary>
+  /// Display, validation and format attributes come from PersonMetadata, not from this class.
+  /// </summary>
+  public partial class Person : INotifyPropertyChanged, IDataErrorInfo
+  {
+    private int _id;
+    public int Id
+    {
+      get { return _id; }
+
+      set
+      {
+        _id = value;
+        OnPropertyChanged("Id");
+      }
+    }
 
 
-	public sealed class PersonUIMetadata : UIMetadata<Person>
-	{
-		/// <summary>
-		/// Only Id supplies a default status text. The other members supply texts for an empty
-		/// value instead.
-		/// </summary>
-		[DataType(DataType.Text)]
-		[UIHint("TEXTBOX")]
-		[UIAttribute("UIAttribute_DefaultStatusText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonDefaultStatusText")]
-		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonIdLabel", Description = "PersonIdDescription")]
-		public String Id;
+    private string _name;
+    public string Name
+    {
+      get { return _name; }
+
+      set
+      {
+        _name = value;
+        OnPropertyChanged("Name");
+      }
+    }
 
 
-		[DataType(DataType.Text)]
-		[UIHint("TEXTBOX")]
-		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonNameLabel", Description = "PersonNameDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonNameNullDisplayText")]
-		public String Name;
+    private DateTime _birthday;
+    public DateTime Birthday
+    {
+      get { return _birthday; }
+
+      set
+      {
+        _birthday = value;
+        OnPropertyChanged("Birthday");
+      }
+    }
 
 
-		/// <summary>
-		/// The DATEPICKER hint and Date type fit the DatePicker bound to Birthday in
-		/// UIAnnotationsWindow.
-		/// </summary>
-		[DataType(DataType.Date)]
-		[UIHint("DATEPICKER")]
-		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonBirthdayLabel", Description = "PersonBirthdayDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonBirthdayNullDisplayText")]
-		public DateTimeOffset? Birthday;
+    private Department _department;
+    public Department Department
+    {
+      get { return _department; }
+
+      set
+      {
+        _department = value;
+        OnPropertyChanged("Department");
+      }
+    }
 
 
-		[DataType(DataType.Text)]
-		[UIHint("COMBOBOX")]
-		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonDepartmentLabel", Description = "PersonDepartmentDescription")]
-		[UIAttribute("UIAttribute_NullDisplayText", ErrorMessageResourceType = typeof(Properties.Resources), ErrorMessageResourceName = "PersonDepartmentNullDisplayText")]
-		public Department Department;
+    private ImageSource _image;
+    public ImageSource Image
+    {
+      get { return _image; }
 
+      set
+      {
+        _image = value;
+        OnPropertyChanged("Image");
+      }
+    }
 
-		/// <summary>
-		/// The image texts use ResourceType and ResourceName rather than the ErrorMessage form, but
-		/// they still name entries in Resources.
-		/// </summary>
-		[DataType(DataType.ImageUrl)]
-		[UIHint("IMAGE")]
-		[Display(ResourceType = typeof(Properties.Resources), Name = "PersonImageLabel", Description = "PersonImageDescription")]
-		[UIAttribute("UIAttribute_NullText", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageText")]
-		[UIAttribute("UIAttribute_DialogText", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageDialogText")]
-		[UIAttribute("UIAttribute_Filter", ResourceType = typeof(Properties.Resources), ResourceName = "PersonSelectImageDialogFilter")]
-		public BitmapSource Image;
-	}
+    #region INotifyPropertyChanged Members
+
+    public event PropertyChangedEventHandler PropertyChanged;
+    protected virtual void OnPropertyChanged(string propertyName)
+    {
+      if (PropertyChanged != null)
+      {
+        PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+      }
+    }
+    #endregion
+
+    #region IDataErrorInfo Members
+    
+    [Display(AutoGenerateField=false)]
+    public string Error
+    {
+      get { return this[string.Empty]; }
+    }
+
+    [Display(AutoGenerateField=false)]
+    public string this[string columnName]
+    {
+      get
+      {
+        string error = string.Empty;
+
+        // An empty or null column name checks every property. Error uses this to collect all
+        // messages.
+        if ((string.IsNullOrEmpty(columnName)) || (columnName == "Id"))
+        {
+          // Id must be 1 or greater, so the default 0 fails.
+          if (Id < 1) error += Properties.Resources.PersonValidationIdMandatory + System.Environment.NewLine;
+        }
+
+        if ((string.IsNullOrEmpty(columnName)) || (columnName == "Name"))
+        {
+          if (string.IsNullOrEmpty(Name)) error += Properties.Resources.PersonValidationNameMandatory + System.Environment.NewLine;
+        }
+
+        if ((string.IsNullOrEmpty(columnName)) || (columnName == "Department"))
+        {
+          if (Department == null) error += Properties.Resources.PersonValidationDepartmentMandatory + System.Environment.NewLine;
+        }
+
+        // Drops the trailing NewLine, whatever its length. For example, two failures give
+        // "A" + NewLine + "B".
+        if (error.Length > 0) error = error.Substring(0, error.Length - System.Environment.NewLine.Length);
+        return error;
+      }
+    }
+    #endregion
+  }
 }
