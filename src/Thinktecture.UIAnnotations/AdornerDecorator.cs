@@ -372,7 +372,7 @@ namespace Thinktecture.UIAnnotations
 			rootGrid.Children.Add(_childWindow);
 			decorator.Children.Add(rootGrid);
 
-			((object)_childWindow).GetType().GetEvent("Closing").AddEventHandler(_childWindow, new EventHandler<System.ComponentModel.CancelEventArgs>(OnClosing));
+			_childWindow.GetType().GetEvent("Closing").AddEventHandler(_childWindow, new EventHandler<System.ComponentModel.CancelEventArgs>(OnClosing));
 
 			FrameworkElement windowRoot = (FrameworkElement)VisualTreeHelper.GetChild(_childWindow, 0);
 			FrameworkElement chrome = windowRoot.FindName("Chrome") as FrameworkElement;
@@ -431,7 +431,7 @@ namespace Thinktecture.UIAnnotations
 		{
 			if (_childWindow != null)
 			{
-				((object)_childWindow).GetType().GetEvent("Closing").RemoveEventHandler(_childWindow, new EventHandler<System.ComponentModel.CancelEventArgs>(OnClosing));
+				_childWindow.GetType().GetEvent("Closing").RemoveEventHandler(_childWindow, new EventHandler<System.ComponentModel.CancelEventArgs>(OnClosing));
 			}
 
 			_preparedDecorator = null;
@@ -456,7 +456,7 @@ namespace Thinktecture.UIAnnotations
 			btn.Click -= OnCloseButtonClick;
 
 			if (_childWindow != null)
-				((object)_childWindow).GetType().GetProperty("DialogResult").SetValue(_childWindow, false, new object[] { });
+				_childWindow.GetType().GetProperty("DialogResult").SetValue(_childWindow, false, new object[] { });
 		}
 
 		void OnSizeChanged(object sender, SizeChangedEventArgs e)

@@ -79,8 +79,6 @@ namespace Thinktecture.UIAnnotations
       {
         Control datePicker = element as Control;
 
-        ContentControl watermark = TreeHelper.FindDescendent(datePicker, "PART_Watermark") as ContentControl;
-
         return TreeHelper.FindDescendent(datePicker, "PART_TextBox") as System.Windows.Controls.TextBox;
       }
 

@@ -71,7 +71,6 @@ namespace Thinktecture.UIAnnotations
 
         private void OnShowTrackerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var val = (bool)e.NewValue;
         }
 
         /// <summary>

@@ -157,9 +157,9 @@ namespace Thinktecture.UIAnnotations.Behaviors {
         storyboard = new Storyboard();
         e.Resources.Add("storyboard_" + prop, storyboard);
       } else {
-        (storyboard as Storyboard).Children.Clear();
+        storyboard.Children.Clear();
       }
-      (storyboard as Storyboard).Children.Add(t);
+      storyboard.Children.Add(t);
       Storyboard.SetTarget(storyboard, e);
       Storyboard.SetTargetProperty(storyboard, new PropertyPath(prop));
       storyboard.Begin();

@@ -20,8 +20,8 @@ namespace Thinktecture.UIAnnotations.Behaviors
         protected override void OnAttached()
         {
             base.OnAttached();
-            // AssociatedObject is typed FrameworkElement already; the cast cannot return null for
-            // an attached behavior.
+            // AssociatedObject is typed DependencyObject here; the action attaches only to a
+            // FrameworkElement, so the cast cannot return null.
             var presentation = this.AssociatedObject as FrameworkElement;
             // KeyUp bubbles, so attaching this to a container such as a ChildWindow catches Escape
             // from any focused child that does not mark it handled.

@@ -268,7 +268,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			get
 			{
-				return (object)GetValue(CommandParameterProperty);
+				return GetValue(CommandParameterProperty);
 			}
 			set
 			{
@@ -324,7 +324,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			get
 			{
-				return (object)GetValue(CanExecutePropertyValueProperty);
+				return GetValue(CanExecutePropertyValueProperty);
 			}
 			set
 			{
@@ -351,7 +351,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			get
 			{
-				return (object)GetValue(CanNotExecutePropertyValueProperty);
+				return GetValue(CanNotExecutePropertyValueProperty);
 			}
 			set
 			{
@@ -406,7 +406,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			get
 			{
-				return (object)GetValue(ConverterParameterProperty);
+				return GetValue(ConverterParameterProperty);
 			}
 			set
 			{
@@ -541,8 +541,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 						{
 							try
 							{
-								object result = typeConverter.ConvertFrom(propertyValue);
-								return result;
+								return typeConverter.ConvertFrom(propertyValue);
 							}
 							catch
 							{
@@ -751,18 +750,17 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			/// </summary>
 			static int ParseHexChar(char c)
 			{
-				int intValue = (int)c;
-				if (intValue >= (int)'0' && intValue <= (int)'9')
+				if (c >= '0' && c <= '9')
 				{
-					return intValue - (int)'0';
+					return c - '0';
 				}
-				else if (intValue >= (int)'a' && intValue <= (int)'f')
+				else if (c >= 'a' && c <= 'f')
 				{
-					return intValue - (int)'a' + 10;
+					return c - 'a' + 10;
 				}
-				else if (intValue >= (int)'A' && intValue <= (int)'F')
+				else if (c >= 'A' && c <= 'F')
 				{
-					return intValue - (int)'A' + 10;
+					return c - 'A' + 10;
 
 				}
 				else
