@@ -267,8 +267,8 @@ namespace Thinktecture.UIAnnotations
 				{
 					if (content is ContentControl)
 					{
-						var parent1 = ((FrameworkElement)content).Parent as Grid;
-						parent1.Children.Remove(content);
+						var parentGrid = ((FrameworkElement)content).Parent as Grid;
+						parentGrid.Children.Remove(content);
 					}
 
 					((Popup)container).Child = content;
@@ -393,7 +393,7 @@ namespace Thinktecture.UIAnnotations
 
 				if (closeButton != null)
 				{
-					var border = ((Border)chrome).Child as Grid;
+					var chromeGrid = ((Border)chrome).Child as Grid;
 
 					var btnStyle = closeButton.TryFindResource("ButtonStyle") as Style;
 
@@ -408,7 +408,7 @@ namespace Thinktecture.UIAnnotations
 					};
 					_closeButton.SetValue(Grid.ColumnProperty, 1);
 
-					border.Children.Remove(closeButton);
+					chromeGrid.Children.Remove(closeButton);
 					titleBarContainer.Children.Add(_closeButton);
 
 					_closeButton.HorizontalAlignment = HorizontalAlignment.Right;

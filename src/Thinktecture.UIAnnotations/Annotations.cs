@@ -106,18 +106,18 @@ namespace Thinktecture.UIAnnotations
         /// </summary>
         private static void ClearAdorners(WeakReference key)
         {
-            List<AdornerInfo> tmp;
+            List<AdornerInfo> deadAdorners;
             List<AdornerInfo> list = _adorners[key];
-            tmp = new List<AdornerInfo>();
+            deadAdorners = new List<AdornerInfo>();
             foreach (AdornerInfo ad in list)
             {
                 if (!ad.Adorner.IsAlive)
                 {
                     System.Diagnostics.Debug.WriteLine("ClearAdorners: Remove Adorner: " + ad.GetType().Name);
-                    tmp.Add(ad);
+                    deadAdorners.Add(ad);
                 }
             }
-            tmp.ForEach(a => list.Remove(a));
+            deadAdorners.ForEach(a => list.Remove(a));
         }
 
         /// <summary>

@@ -57,23 +57,23 @@ namespace Thinktecture.UIAnnotations.Behaviors {
       // && binds tighter than ||, so any UserControl passes even when it is not a ContentControl.
       if (element != null && element is ContentControl || element is UserControl) {
         // The window's or user control's content; the template's Border is not searched.
-        var c = (element as ContentControl).Content as DependencyObject;
-        if (c != null) {
+        var content = (element as ContentControl).Content as DependencyObject;
+        if (content != null) {
           // A child named "ContentRoot" is preferred over the direct child.
-          var named = (c as FrameworkElement).FindName("ContentRoot");
-          if (named != null) c = named as DependencyObject;
+          var named = (content as FrameworkElement).FindName("ContentRoot");
+          if (named != null) content = named as DependencyObject;
           // Only the first Panel found gets the overlay. The method returns right after adding it.
-          if (typeof(Panel).IsAssignableFrom(c.GetType())) {
+          if (typeof(Panel).IsAssignableFrom(content.GetType())) {
             var canvas = new Canvas();
             canvas.Opacity = 0;
             canvas.Loaded += OnPanelLoaded;
             // Alpha 127 of 255 gives roughly 50% black.
             canvas.Background = new SolidColorBrush(Color.FromArgb(127, 0, 0, 0));
-            (c as Panel).Children.Add(canvas);
+            (content as Panel).Children.Add(canvas);
             canvas.HorizontalAlignment = HorizontalAlignment.Stretch;
             canvas.VerticalAlignment = VerticalAlignment.Stretch;
-            if (c is Grid) {
-              var grid = c as Grid;
+            if (content is Grid) {
+              var grid = content as Grid;
               // Spans every row and column. In a grid with 3 rows and 2 columns the canvas spans 3
               // rows and 2 columns.
               Grid.SetRow(canvas, 0);
@@ -147,20 +147,20 @@ namespace Thinktecture.UIAnnotations.Behaviors {
       }
     }
 
-    private static void BeginAnimation(FrameworkElement e, string prop, Timeline t) {
-      e = e.Parent as FrameworkElement;
-      if (e == null) return;
+    private static void BeginAnimation(FrameworkElement element, string prop, Timeline timeline) {
+      element = element.Parent as FrameworkElement;
+      if (element == null) return;
       // One storyboard per property is stored in the element's resources and reused. Its timeline
       // is replaced on each call.
-      Storyboard storyboard = e.TryFindResource("storyboard_" + prop) as Storyboard;
+      Storyboard storyboard = element.TryFindResource("storyboard_" + prop) as Storyboard;
       if (storyboard == null) {
         storyboard = new Storyboard();
-        e.Resources.Add("storyboard_" + prop, storyboard);
+        element.Resources.Add("storyboard_" + prop, storyboard);
       } else {
         storyboard.Children.Clear();
       }
-      storyboard.Children.Add(t);
-      Storyboard.SetTarget(storyboard, e);
+      storyboard.Children.Add(timeline);
+      Storyboard.SetTarget(storyboard, element);
       Storyboard.SetTargetProperty(storyboard, new PropertyPath(prop));
       storyboard.Begin();
     }

@@ -254,11 +254,11 @@ namespace Thinktecture.UIAnnotations.Behaviors
 		{
 			// A CanExecuteChanged raised while UpdateCanExecute runs, e.g. by a property it sets,
 			// is ignored so the update cannot recurse.
-			if (_raiseUpdate) return;
+			if (_isUpdating) return;
 
-			_raiseUpdate = true;
+			_isUpdating = true;
 			UpdateCanExecute();
-			_raiseUpdate = false;
+			_isUpdating = false;
 		}
 		#endregion //Command
 
@@ -469,11 +469,11 @@ namespace Thinktecture.UIAnnotations.Behaviors
 
 			if (elementData == null || elementData.Command == null) return;
 
-			bool retVal = elementData.Command != null && elementData.Command.CanExecute(elementData.CommandParameter);
+			bool canExecute = elementData.Command != null && elementData.Command.CanExecute(elementData.CommandParameter);
 			if (elementData.CommandAction == CommandAction.Disable && target != null)
-				target.IsEnabled = retVal;
+				target.IsEnabled = canExecute;
 			else if (elementData.CommandAction == CommandAction.Hide && target != null)
-				target.Visibility = retVal ? Visibility.Visible : Visibility.Collapsed;
+				target.Visibility = canExecute ? Visibility.Visible : Visibility.Collapsed;
 
 			if (string.IsNullOrEmpty(elementData.PropertyName) || target == null) return;
 
@@ -492,7 +492,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 						elementData.CanNotExecutePropertyValue == null)
 					{
 						//explicit handling of bool values
-						propertyInfo.SetValue(target, retVal, new object[] { });
+						propertyInfo.SetValue(target, canExecute, new object[] { });
 					}
 					else
 					{
@@ -500,7 +500,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 						// If only one of the two values is given, the other side converts null to
 						// null. For example, CanExecutePropertyValue="Red" on Background sets null
 						// when the command cannot execute.
-						if (retVal)
+						if (canExecute)
 							newValue = ConvertValue(elementData.CanExecutePropertyValue, propertyInfo.PropertyType,
 							                   elementData.Converter, elementData.ConverterParameter);
 						else
@@ -625,7 +625,7 @@ namespace Thinktecture.UIAnnotations.Behaviors
 			#endregion //IDisposable Members
 		}
 		#endregion
-		private bool _raiseUpdate = false;
+		private bool _isUpdating = false;
 
 		/// <summary>
 		/// A string starting with '#' is parsed as hex. Any other string is looked up as a Colors

@@ -61,11 +61,11 @@ namespace Thinktecture.UIAnnotations.Behaviors
                 Interaction.GetTriggers(rootElement).Add(trigger);
             }
 
-            System.Windows.Interactivity.EventTrigger tigger = new System.Windows.Interactivity.EventTrigger("Click");
+            System.Windows.Interactivity.EventTrigger clickTrigger = new System.Windows.Interactivity.EventTrigger("Click");
             // Every button gets a close-window action on Click; DialogResult is true only for Ok.
-            CloseWindowBehavior action2 = new CloseWindowBehavior() { DialogResult = this.ButtonType == ButtonType.Ok };
-            tigger.Actions.Add(action2);
-            Interaction.GetTriggers(this.AssociatedObject).Add(tigger);
+            CloseWindowBehavior closeAction = new CloseWindowBehavior() { DialogResult = this.ButtonType == ButtonType.Ok };
+            clickTrigger.Actions.Add(closeAction);
+            Interaction.GetTriggers(this.AssociatedObject).Add(clickTrigger);
 
             string name = Enum.GetName(typeof(ButtonType), this.ButtonType);
 
