@@ -5,8 +5,8 @@ using System.Windows.Interactivity;
 namespace Thinktecture.UIAnnotations.Behaviors
 {
   /// <summary>
-  /// Behavior informs property sender sentence (enriched) Control that the edit tracker shuld be 
-  /// attached to the control.
+  /// Mirrors ShowEditTracker (default true) onto Annotations.ShowEditTrackerProperty of the
+  /// associated control, which attaches the edit tracker to it.
   /// </summary>
   public class EditTrackerBahavior : Behavior<Control>
   {

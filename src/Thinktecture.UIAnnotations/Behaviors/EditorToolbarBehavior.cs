@@ -5,8 +5,8 @@ using System.Windows.Interactivity;
 namespace Thinktecture.UIAnnotations.Behaviors
 {
   /// <summary>
-  /// Behavior informs property sender sentence (enriched) Control that the data annotations editor toolbar
-  /// shuld be attached to the control.
+  /// Mirrors AttachEditorToolbar (default true) onto Annotations.AttachEditorToolbarProperty of the
+  /// associated control, which attaches the editor toolbar to it.
   /// </summary>
   public class EditorToolbarBehavior : Behavior<Control>
   {
